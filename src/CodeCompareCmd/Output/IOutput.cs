@@ -1,0 +1,5 @@
+namespace CodeCompareCmd.Output {
+  internal interface IOutput {
+    void WriteErrorLine(string format, params object[] args);
+  }
+}
