@@ -1,6 +1,11 @@
 // Stand-in for the IPC library (namespaces Devart.Common.Ipc and Devart.CodeCompare.Ipc): commands
 // sent to the comparison application over a named pipe, and the pipe that awaits its answer.
+// The stand-in application in CompareApp.cs serves the other end.
 using System;
+using System.IO;
+using System.IO.Pipes;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Threading.Tasks;
 using Devart.CodeCompare;
 using Devart.Shell.Compare;
 
@@ -33,8 +38,25 @@ namespace Devart.Common.Ipc {
   public sealed class IPCService {
     public static readonly IPCService Instance = new IPCService();
 
+    /// <summary>
+    /// Sends the command to the application's pipe and returns its answer; IPCServiceTimeout when
+    /// it does not answer within the timeout, IPCServiceMissing when its process is gone.
+    /// </summary>
     public IpcResult Send(HandlerInfo handler, object command, int timeout, bool activate) {
-      throw new NotImplementedException();
+      if (!handler.IsRunning)
+        return IpcResult.IPCServiceMissing;
+      Task<IpcResult> exchange = Task.Factory.StartNew(delegate {
+        using (NamedPipeClientStream pipe = new NamedPipeClientStream(".", handler.PipeName, PipeDirection.InOut)) {
+          pipe.Connect(timeout);
+          new BinaryFormatter().Serialize(pipe, new object[] { command, activate });
+          return (IpcResult) new BinaryReader(pipe).ReadInt32();
+        }
+      });
+      try {
+        return exchange.Wait(timeout) ? exchange.Result : IpcResult.IPCServiceTimeout;
+      } catch (AggregateException e) {
+        return e.InnerException is TimeoutException ? IpcResult.IPCServiceTimeout : IpcResult.IPCServiceMissing;
+      }
     }
   }
 }

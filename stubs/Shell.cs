@@ -6,6 +6,8 @@ using System.Drawing;
 using System.IO;
 using System.Text;
 using System.Threading;
+using System.Windows.Forms;
+using Timer = System.Windows.Forms.Timer;
 
 namespace Devart.Shell {
   public static class HashUtils {
@@ -82,8 +84,49 @@ namespace Devart.Shell {
         thread.Join();
     }
 
+    /// <summary>
+    /// Runs the actions side by side on threads behind a modal dialog centred on the point (on the
+    /// screen for Point.Empty); false when Cancel was pressed, which aborts them.
+    /// </summary>
     public static bool Run(string title, string description, Point center, Action[] actions) {
-      throw new NotImplementedException();
+      using (Form dialog = new Form())
+      using (Timer timer = new Timer()) {
+        dialog.Text = title;
+        dialog.FormBorderStyle = FormBorderStyle.FixedDialog;
+        dialog.MinimizeBox = dialog.MaximizeBox = dialog.ShowInTaskbar = false;
+        dialog.ClientSize = new Size(360, 80);
+        Label label = new Label();
+        label.Text = description;
+        label.SetBounds(12, 12, 336, 20);
+        Button cancel = new Button();
+        cancel.Text = "Cancel";
+        cancel.DialogResult = DialogResult.Cancel;
+        cancel.SetBounds(273, 45, 75, 23);
+        dialog.Controls.AddRange(new Control[] { label, cancel });
+        dialog.CancelButton = cancel;
+        if (center == Point.Empty) {
+          dialog.StartPosition = FormStartPosition.CenterScreen;
+        } else {
+          dialog.StartPosition = FormStartPosition.Manual;
+          dialog.Location = new Point(center.X - dialog.Width / 2, center.Y - dialog.Height / 2);
+        }
+
+        List<Thread> threads = null;
+        dialog.Load += delegate {
+          threads = Start(actions);
+          timer.Start();
+        };
+        timer.Interval = 50;
+        timer.Tick += delegate {
+          if (threads.TrueForAll(delegate(Thread thread) { return !thread.IsAlive; }))
+            dialog.DialogResult = DialogResult.OK;
+        };
+        if (dialog.ShowDialog() == DialogResult.OK)
+          return true;
+        foreach (Thread thread in threads)
+          thread.Abort();
+        return false;
+      }
     }
 
     static List<Thread> Start(Action[] actions) {

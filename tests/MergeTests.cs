@@ -1,7 +1,10 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
+using Devart.CodeCompare;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -19,16 +22,32 @@ public class MergeTests : IDisposable {
 
   /// <summary>Runs the program as its start does and checks that its temporary directory is gone.</summary>
   int Run(params string[] args) {
+    return RunLeavingNoTemporaryDirectory(() => new CompareCommandExecutor().Run(args));
+  }
+
+  static int RunLeavingNoTemporaryDirectory(Func<int> run) {
     string[] before = Directory.GetDirectories(Path.GetTempPath());
-    int exitCode = new CompareCommandExecutor().Run(args);
+    int exitCode = run();
     Assert.Empty(Directory.GetDirectories(Path.GetTempPath()).Except(before));
     return exitCode;
   }
 
-  int Merge(string baseText, string ours, string theirs, Encoding oursEncoding = null) {
+  static Process StartMono(Type program, params string[] args) {
+    string arguments = String.Join(" ", new[] { new Uri(program.Assembly.CodeBase).LocalPath }.Concat(args).Select(arg => "\"" + arg + "\""));
+    return Process.Start(new ProcessStartInfo("mono", arguments) { UseShellExecute = false });
+  }
+
+  int Merge(string baseText, string ours, string theirs, Encoding oursEncoding = null, bool interactive = false) {
     File.WriteAllText(PathOf("base.txt"), baseText);
     File.WriteAllText(PathOf("ours.txt"), ours, oursEncoding ?? new UTF8Encoding(false));
     File.WriteAllText(PathOf("theirs.txt"), theirs);
+    if (interactive) {
+      return RunLeavingNoTemporaryDirectory(delegate {
+        Process program = StartMono(typeof(CompareCommandExecutor), "/OF", PathOf("ours.txt"), "/TF", PathOf("theirs.txt"), "/BF", PathOf("base.txt"), "/MF", PathOf("merged.txt"), "/PASSIVE");
+        Assert.True(program.WaitForExit(60000));
+        return program.ExitCode;
+      });
+    }
     return Run("/of", PathOf("ours.txt"), "/TheirFile", PathOf("theirs.txt"), "/BF", PathOf("base.txt"), "/MF", PathOf("merged.txt"), "/NONINTERACTIVE");
   }
 
@@ -102,5 +121,32 @@ public class MergeTests : IDisposable {
     Assert.Equal(0, Merge("a\nb\n", "a\nb\n", "a\nB\n", new UTF8Encoding(true)));
 
     Assert.Equal(new UTF8Encoding(true).GetPreamble().Concat(Encoding.UTF8.GetBytes("a\nB\n")), File.ReadAllBytes(PathOf("merged.txt")));
+  }
+
+  [Theory]
+  [InlineData(0, "a\nb\nc\nd\nE\n")]
+  [InlineData(10, null, "close without saving")]
+  public void InteractiveMergeEndsWithTheApplicationsAnswer(int expectedExitCode, string expectedMerge, params string[] applicationArgs) {
+    Process application = StartMono(typeof(ApplicationHandlerSearcher), applicationArgs);
+    try {
+      Assert.True(SpinWait.SpinUntil(() => new ApplicationHandlerSearcher().IsHanlderReady(false), 30000));
+
+      Assert.Equal(expectedExitCode, Merge("a\nb\nc\nd\ne\n", "a\nB1\nc\nd\ne\n", "a\nB2\nc\nd\nE\n", interactive: true));
+    } finally {
+      application.Kill();
+      application.WaitForExit();
+    }
+
+    Assert.Equal(expectedMerge, File.Exists(PathOf("merged.txt")) ? File.ReadAllText(PathOf("merged.txt")) : null);
+    Assert.Equal(expectedMerge == null, File.Exists(PathOf("ours.txt")));
+  }
+
+  [Fact]
+  public void WithoutApplicationTheInteractiveMergeStopsAtOnce() {
+    File.WriteAllText(PathOf("ours.txt"), "ours\n");
+    File.WriteAllText(PathOf("theirs.txt"), "theirs\n");
+
+    Assert.Equal(2, Run("/OF", PathOf("ours.txt"), "/TF", PathOf("theirs.txt"), "/MF", PathOf("merged.txt")));
+    Assert.False(File.Exists(PathOf("merged.txt")));
   }
 }

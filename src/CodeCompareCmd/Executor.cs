@@ -77,8 +77,27 @@ namespace CodeCompareCmd {
     protected virtual void Terminate() {
     }
 
+    /// <summary>
+    /// Opens a pipe for the application's answer, the path of the saved merge. The answer is handed
+    /// to the message loop, which runs OnFinishWait and then ends.
+    /// </summary>
     protected PipeIdentifier InitializeListener() {
-      throw new NotImplementedException();
+      PipeIdentifier identifier = new PipeIdentifier("CodeMerge." + Guid.NewGuid().ToString("N"));
+      SynchronizationContext messageLoop = new WindowsFormsSynchronizationContext();
+      NamedPipeServerStream pipe = new NamedPipeServerStream(identifier.PipeName, PipeDirection.In);
+      Thread listener = new Thread(delegate() {
+        pipe.WaitForConnection();
+        string path;
+        using (StreamReader reader = new StreamReader(pipe))
+          path = reader.ReadToEnd();
+        messageLoop.Post(delegate {
+          _finishWaitResult = OnFinishWait(path);
+          Application.ExitThread();
+        }, null);
+      });
+      listener.IsBackground = true;
+      listener.Start();
+      return identifier;
     }
 
     /// <summary>A path for the named file with the given extension in this run's temporary directory.</summary>

@@ -479,9 +479,9 @@ namespace CodeCompareCmd
 
         if ((topValue is int) && (widthValue is int) && (leftValue is int) && (heightValue is int))
         {
-          placement.rcNormalPosition_left = (int) topValue;
-          placement.rcNormalPosition_right = placement.rcNormalPosition_left + (int) leftValue;
-          placement.rcNormalPosition_top = (int) widthValue;
+          placement.rcNormalPosition_left = (int) leftValue;
+          placement.rcNormalPosition_right = placement.rcNormalPosition_left + (int) widthValue;
+          placement.rcNormalPosition_top = (int) topValue;
           placement.rcNormalPosition_bottom = placement.rcNormalPosition_top + (int) heightValue;
           found = true;
         }
