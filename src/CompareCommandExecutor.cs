@@ -158,8 +158,8 @@ internal sealed class CompareCommandExecutor : CodeCompareCmd.Executor {
     // Waits up to 20000 ms for the application to accept the command.
     IpcResult ret = IPCService.Instance.Send(HandlerSearcher.FoundHandler, command, 20000, true);
     if (ret == IpcResult.IPCServiceTimeout) {
-      // listenerIdentifier is dereferenced here, so this path assumes a listener was created.
-      ProcessHelper.ShowTimeoutError(listenerIdentifier.ListenerType, BlockedCaller);
+      // Without a listener there is no listener type to report, so the default one is shown.
+      ProcessHelper.ShowTimeoutError(listenerIdentifier != null ? listenerIdentifier.ListenerType : default(ListenerType), BlockedCaller);
       return ExitHandlerNotFound;
     }
     if (ret != IpcResult.OK) {
