@@ -35,37 +35,37 @@ namespace CodeCompareCmd
     private static object SyncObj = new object();
 
     #region CodeCompareTask
-    public bool Merge(string leftFile, string baseFile, string rightFile, IHandlerSearcher handlerSearcher, CodeCompareCmd.Output.IOutput output)
+    public bool Merge(string leftFile, string rightFile, string baseFile, IHandlerSearcher handlerSearcher, CodeCompareCmd.Output.IOutput output)
     {
-      // The job holds the three file texts (in its path fields) and writes the compare results
-      // back into this Merger's fields.
+      // The job holds the three file texts and writes the compare results back into this
+      // Merger's fields.
       Merger.CompareJob job = new Merger.CompareJob();
       job.owner = this;
       Action[] actions;
       bool completed;
-      Encoding leftEncoding, baseEncoding, rightEncoding;
+      Encoding leftEncoding, rightEncoding, baseEncoding;
       string leftNewLine;
-      ReadFile(leftFile, out job.leftPath, out leftEncoding, out leftNewLine);
-      string baseNewLine;
-      ReadFile(baseFile, out job.basePath, out baseEncoding, out baseNewLine);
+      ReadFile(leftFile, out job.leftText, out leftEncoding, out leftNewLine);
       string rightNewLine;
-      ReadFile(rightFile, out job.rightPath, out rightEncoding, out rightNewLine);
+      ReadFile(rightFile, out job.rightText, out rightEncoding, out rightNewLine);
+      string baseNewLine;
+      ReadFile(baseFile, out job.baseText, out baseEncoding, out baseNewLine);
       #region conversion
       // A two-against-one vote across the three files. The encoding key combines code page and BOM
       // length, so UTF-8 with and without a BOM count as different.
-      Encoding = ResolveValue<Encoding>(GetEncodingKey, rightEncoding, leftEncoding, baseEncoding);
+      Encoding = ResolveValue<Encoding>(GetEncodingKey, baseEncoding, leftEncoding, rightEncoding);
       // Line endings are compared as the literal strings, so "\r\n" and "\n" are different values.
       NewLineStr = ResolveValue(delegate (string newLine)
       {
         return newLine;
-      } , rightNewLine, leftNewLine, baseNewLine);
+      } , baseNewLine, leftNewLine, rightNewLine);
 
       // FErrors is static and shared by both compare jobs. It is reset here so errors from an
       // earlier merge never leak into this one.
       FErrors = new List<string>();
-      // Both comparisons use the third text as their target, so the resulting block line numbers
+      // Both comparisons use the base text as their target, so the resulting block line numbers
       // share its numbering and LinesResult indexes.
-      actions = new Action[] { job.CompareLeft, job.CompareBase };
+      actions = new Action[] { job.CompareLeft, job.CompareRight };
 
       if (handlerSearcher == null)
       {
@@ -88,9 +88,9 @@ namespace CodeCompareCmd
         {
           CompareEngineUtils.MarkConflicts(OriginalBlocksSrc, OriginalBlocksTgt);
 
-          LinesSrc = SplitLines(job.leftPath);
-          LinesTgt = SplitLines(job.basePath);
-          LinesResult = SplitLines(job.rightPath);
+          LinesSrc = SplitLines(job.leftText);
+          LinesTgt = SplitLines(job.rightText);
+          LinesResult = SplitLines(job.baseText);
 
           return true;
         }
@@ -142,25 +142,25 @@ namespace CodeCompareCmd
     #endregion
 
     /// <summary>
-    /// If left agrees with either other file, base is returned, which then equals left. Example:
-    /// keys right=A, left=B, base=B gives base; right=A, left=B, base=A gives left; right=B,
-    /// left=A, base=C gives right.
+    /// If left agrees with either other file, right is returned: the same value, or the one only
+    /// right changed. Example: keys base=A, left=B, right=B gives right; base=A, left=B, right=A
+    /// gives left; base=B, left=A, right=C gives base.
     /// </summary>
-    private static TProperty ResolveValue<TProperty>(Func<TProperty,string> keySelector, TProperty rightValue, TProperty leftValue, TProperty baseValue)
+    private static TProperty ResolveValue<TProperty>(Func<TProperty,string> keySelector, TProperty baseValue, TProperty leftValue, TProperty rightValue)
     {
-      string rightKey = keySelector(rightValue);
-      string leftKey = keySelector(leftValue);
       string baseKey = keySelector(baseValue);
+      string leftKey = keySelector(leftValue);
+      string rightKey = keySelector(rightValue);
 
-      if (leftKey == baseKey || leftKey == rightKey)
+      if (leftKey == rightKey || leftKey == baseKey)
       {
-        return baseValue;
+        return rightValue;
       }
-      if (baseKey == rightKey)
+      if (rightKey == baseKey)
       {
         return leftValue;
       }
-      return rightValue;
+      return baseValue;
     }
 
     private static void ReadFile(string path, out string text, out Encoding encoding, out string newLine)
@@ -673,23 +673,23 @@ namespace CodeCompareCmd
 
     private sealed class CompareJob
     {
-      public string leftPath;
-      public string rightPath;
+      public string leftText;
+      public string baseText;
       public Merger owner;
-      public string basePath;
+      public string rightText;
       public CompareJob()
       {
       }
       /// <summary>
-      /// Runs in parallel with CompareBase. Each job writes only its own pair of fields.
+      /// Runs in parallel with CompareRight. Each job writes only its own pair of fields.
       /// </summary>
       internal void CompareLeft()
       {
-        Merger.CompareTexts(this.leftPath, this.rightPath, out this.owner.MergeBlocksSrc, out this.owner.OriginalBlocksSrc);
+        Merger.CompareTexts(this.leftText, this.baseText, out this.owner.MergeBlocksSrc, out this.owner.OriginalBlocksSrc);
       }
-      internal void CompareBase()
+      internal void CompareRight()
       {
-        Merger.CompareTexts(this.basePath, this.rightPath, out this.owner.MergeBlocksTgt, out this.owner.OriginalBlocksTgt);
+        Merger.CompareTexts(this.rightText, this.baseText, out this.owner.MergeBlocksTgt, out this.owner.OriginalBlocksTgt);
       }
     }
 
