@@ -5,13 +5,11 @@ using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Text;
-#region conversion
 using Devart.CodeCompare;
 using Devart.Common;
 using Devart.Shell;
 using Devart.Shell.Compare;
 using Devart.Shell.TextCompare;
-#endregion
 
 namespace CodeCompareCmd
 {
@@ -50,7 +48,6 @@ namespace CodeCompareCmd
       ReadFile(rightFile, out job.rightText, out rightEncoding, out rightNewLine);
       string baseNewLine;
       ReadFile(baseFile, out job.baseText, out baseEncoding, out baseNewLine);
-      #region conversion
       // A two-against-one vote across the three files. The encoding key combines code page and BOM
       // length, so UTF-8 with and without a BOM count as different.
       Encoding = ResolveValue<Encoding>(GetEncodingKey, baseEncoding, leftEncoding, rightEncoding);
@@ -80,7 +77,6 @@ namespace CodeCompareCmd
         // no errors.
         completed = WaitExecutor.Run(Resources.CodeMergeWaitTitle, Resources.CodeMergeWaitDescription, GetOwnerWindowCenter(handlerSearcher), actions);
       }
-      #endregion
 
       if (FErrors.Count == 0)
       {
@@ -106,7 +102,6 @@ namespace CodeCompareCmd
     #endregion
 
     #region MergePostProcessor
-    #region conversion
     /// <summary>
     /// The first pass runs from the end back to the start. It only propagates conflict marks into
     /// the slots, and its ConflictInfo is discarded. The second pass runs forward over the shifted
@@ -139,7 +134,6 @@ namespace CodeCompareCmd
 
       return info;
     }
-    #endregion
 
     /// <summary>
     /// If left agrees with either other file, right is returned: the same value, or the one only
