@@ -11,13 +11,13 @@ internal sealed class CompareCommandExecutor : CodeCompareCmd.Executor {
   const int ExitHandlerNotFound = 2;
   const int ExitFailure = 10;
 
-  bool _translateAllMasks;
+  bool _passiveMode;
   bool _autoMerge;
   ComparedItemInfo _ourFile = ComparedItemInfo.Empty;
   ComparedItemInfo _theirFile = ComparedItemInfo.Empty;
   ComparedItemInfo _mergeFile = ComparedItemInfo.Empty;
   ComparedItemInfo _baseFile = ComparedItemInfo.Empty;
-  ComparedItemInfo _mergeFileTemporary = ComparedItemInfo.Empty;
+  ComparedItemInfo _originalMergeFile = ComparedItemInfo.Empty;
 
   protected override string Help {
     get { return Strings.CodeMergeHelp; }
@@ -66,7 +66,7 @@ internal sealed class CompareCommandExecutor : CodeCompareCmd.Executor {
         _baseFile.Title = val;
         return ArgumentType.Paired;
       case Utils.PassiveMode:
-        _translateAllMasks = true;
+        _passiveMode = true;
         return ArgumentType.NoArgs;
       case Utils.AutoMerge:
       case Utils.AutoMergeShort:
@@ -92,10 +92,10 @@ internal sealed class CompareCommandExecutor : CodeCompareCmd.Executor {
       return ExitHandlerNotFound;
 
     bool raiseMessageLoop = true;
-    // The caller's merge path is kept in _mergeFileTemporary while _mergeFile is pointed at a
+    // The caller's merge path is kept in _originalMergeFile while _mergeFile is pointed at a
     // temporary copy; OnFinishWait and the non-interactive branch swap them back before copying
     // the result out.
-    _mergeFileTemporary = _mergeFile;
+    _originalMergeFile = _mergeFile;
 
     // The language extension wins over the file's own extension so the temporary file keeps the
     // highlighting the caller asked for.
@@ -107,7 +107,7 @@ internal sealed class CompareCommandExecutor : CodeCompareCmd.Executor {
     // Without a title the application would show the temporary file's name, so the original merge
     // file name is used instead.
     if (string.IsNullOrEmpty(_mergeFile.Title))
-      _mergeFile.Title = System.IO.Path.GetFileName(_mergeFileTemporary.FileName);
+      _mergeFile.Title = System.IO.Path.GetFileName(_originalMergeFile.FileName);
 
     // Zero means no file is reported as supported, so every item is validated as unsupported when
     // there is no prompt or no ready handler.
@@ -126,7 +126,7 @@ internal sealed class CompareCommandExecutor : CodeCompareCmd.Executor {
     // Non-interactive mode writes the merge itself; the exit code is a failure whenever any
     // conflict block was recorded, even though the file is still copied out.
     if (!Prompt) {
-      _mergeFile = _mergeFileTemporary;
+      _mergeFile = _originalMergeFile;
       CopyMergedFileToOriginal(mergeFile.FileName);
       return mergeFile.ConflictBlocks.Count == 0 ? ExitSuccess : ExitFailure;
     }
@@ -190,12 +190,12 @@ internal sealed class CompareCommandExecutor : CodeCompareCmd.Executor {
   }
 
   protected override int OnFinishWait(string path) {
-    ComparedItemInfo oldMergeFile = ComparedItemInfo.Empty;
-    // Restores the caller's merge path so the result is copied to it; oldMergeFile is then the
-    // temporary copy, deleted below.
-    if (_mergeFileTemporary != ComparedItemInfo.Empty) {
-      oldMergeFile = _mergeFile;
-      _mergeFile = _mergeFileTemporary;
+    ComparedItemInfo temporaryMergeFile = ComparedItemInfo.Empty;
+    // Restores the caller's merge path so the result is copied to it; the temporary copy is deleted
+    // below.
+    if (_originalMergeFile != ComparedItemInfo.Empty) {
+      temporaryMergeFile = _mergeFile;
+      _mergeFile = _originalMergeFile;
     }
 
     bool conflictsResolved = false;
@@ -205,14 +205,14 @@ internal sealed class CompareCommandExecutor : CodeCompareCmd.Executor {
       CopyMergedFileToOriginal(path);
 
       // In passive mode the input files are deleted once a result exists.
-      if (_translateAllMasks) {
-        SaveOriginal(_ourFile);
-        SaveOriginal(_theirFile);
-        SaveOriginal(_baseFile);
+      if (_passiveMode) {
+        DeleteFile(_ourFile);
+        DeleteFile(_theirFile);
+        DeleteFile(_baseFile);
       }
     }
 
-    SaveOriginal(oldMergeFile);
+    DeleteFile(temporaryMergeFile);
 
     return conflictsResolved ? ExitSuccess : ExitFailure;
   }
@@ -253,9 +253,9 @@ internal sealed class CompareCommandExecutor : CodeCompareCmd.Executor {
         return true;
       }
     } else {
-      System.IO.FileInfo fi = new System.IO.FileInfo(_mergeFileTemporary.FileName);
+      System.IO.FileInfo fi = new System.IO.FileInfo(_originalMergeFile.FileName);
       if (fi.Exists && fi.Length > 0) {
-        System.IO.File.Copy(_mergeFileTemporary.FileName, mergeFile.FileName);
+        System.IO.File.Copy(_originalMergeFile.FileName, mergeFile.FileName);
         return true;
       }
       System.IO.File.Create(mergeFile.FileName).Close();
@@ -265,7 +265,7 @@ internal sealed class CompareCommandExecutor : CodeCompareCmd.Executor {
     return false;
   }
 
-  void SaveOriginal(ComparedItemInfo item) {
+  void DeleteFile(ComparedItemInfo item) {
     if (System.IO.File.Exists(item.FileName))
       System.IO.File.Delete(item.FileName);
   }
